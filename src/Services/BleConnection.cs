@@ -1,6 +1,5 @@
 using CalleZo.DataTransferObjects;
 using CalleZo.Exceptions;
-using CalleZo.Parsers;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;

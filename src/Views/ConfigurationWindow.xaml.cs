@@ -1,9 +1,11 @@
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using CalleZo.Interfaces;
 using CalleZo.ViewModels;
+using WindowsInput.Events;
 
 namespace CalleZo.Views;
 
@@ -30,6 +32,27 @@ public partial class ConfigurationWindow : WindowBase
     {
         if (e.Key == Key.Enter)
             e.Handled = true;
+    }
+
+    /// <summary>
+    /// The pressed modifiers, then the pressed key unless it is a modifier itself, become the
+    /// chord of the button that the box's Tag names.
+    /// </summary>
+    private void RecordKeyChord(object sender, KeyEventArgs e)
+    {
+        e.Handled = true;
+        Key key = e.Key == Key.System ? e.SystemKey : e.Key;
+        var keyChord = new List<KeyCode>();
+        if (Keyboard.Modifiers.HasFlag(ModifierKeys.Control))
+            keyChord.Add(KeyCode.Ctrl);
+        if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
+            keyChord.Add(KeyCode.Shift);
+        if (Keyboard.Modifiers.HasFlag(ModifierKeys.Alt))
+            keyChord.Add(KeyCode.Alt);
+        if (key is not (Key.LeftCtrl or Key.RightCtrl or Key.LeftShift or Key.RightShift or Key.LeftAlt or Key.RightAlt))
+            keyChord.Add((KeyCode)KeyInterop.VirtualKeyFromKey(key));
+
+        _configurationViewModel.SetKeyChord(int.Parse((string)((TextBox)sender).Tag), keyChord);
     }
 
     private void FilterDelayInputHandler(object textbox, TextCompositionEventArgs e)

@@ -1,0 +1,10 @@
+namespace CalleZo.Enums;
+
+/// <summary>
+/// The units that the device can be switched to.
+/// </summary>
+public enum DeviceLengthUnit
+{
+    Millimeter,
+    Centimeter,
+}

@@ -1,0 +1,8 @@
+namespace CalleZo.Interfaces;
+
+public interface IAutoConnector
+{
+    void Start();
+
+    void Stop();
+}

@@ -1,0 +1,6 @@
+namespace CalleZo.Interfaces;
+
+public interface INotificationService
+{
+    void ShowMessage(string message);
+}

@@ -1,0 +1,6 @@
+namespace CalleZo.Interfaces;
+
+public interface IPipeAction
+{
+    void Invoke();
+}

@@ -1,0 +1,8 @@
+namespace CalleZo.Services;
+
+public interface ITrialCounter
+{
+    void IncrementTries();
+
+    bool AnyTriesLeft();
+}
