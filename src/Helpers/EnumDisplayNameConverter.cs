@@ -20,13 +20,14 @@ public class EnumDisplayNameConverter : IValueConverter
     object IValueConverter.ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => string.Empty;
 
     /// <summary>
-    /// Returns the Display attribute name of the member, or an empty string when there is none.
-    /// Combined flag values have no field and give an empty string as well.
+    /// Returns the Display attribute name of the member, read from its resource type when it has
+    /// one, or an empty string when there is none. Combined flag values have no field and give an
+    /// empty string as well.
     /// </summary>
     protected virtual string GetEnumDisplayName(Enum enumToConvert) {
         System.Reflection.FieldInfo? fieldInfo = enumToConvert.GetType().GetField(enumToConvert.ToString());
         DisplayAttribute? attribute = fieldInfo?.GetCustomAttribute<DisplayAttribute>();
 
-        return attribute?.Name ?? string.Empty;
+        return attribute?.GetName() ?? string.Empty;
     }
 }
