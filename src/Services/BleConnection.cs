@@ -149,9 +149,9 @@ namespace CalleZo.Services
                     {
                         return;
                     }
-                    // _responseData is not cleared, so a second matching packet calls SetResult
-                    // again on a completed source and throws.
+                    // A request is answered once; later packets with its op codes are dropped.
                     _responseData.TaskCompletionSource.SetResult(data);
+                    _responseData = null;
                 }
             }
         }

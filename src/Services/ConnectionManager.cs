@@ -154,7 +154,18 @@ public class ConnectionManager : IDisposable
 
             // Asks the device for its spec version; the call times out after the same 5000 ms if
             // no answer arrives.
-            string[] responseData = await newConnection.SendMessageAndGetResponseAsync("SPEC\r\n", new[] { "SPEC", "E" }).WaitAsync(TimeSpan.FromMilliseconds(_timeout));
+            string[] responseData;
+            try
+            {
+                responseData = await newConnection.SendMessageAndGetResponseAsync("SPEC\r\n", new[] { "SPEC", "E" }).WaitAsync(TimeSpan.FromMilliseconds(_timeout));
+            }
+            catch
+            {
+                // A failed handshake closes the new link, so it neither stays open nor delivers
+                // button presses beside a later connection.
+                newConnection.Dispose();
+                throw;
+            }
             SpecVersion specVersion = SpecMessageParser.GetSpecVersion(responseData);
 
             lock (_connectionLockObject)
