@@ -2,6 +2,7 @@
 // client calls a method of the server's handler object over a named pipe.
 using System;
 using System.Buffers.Binary;
+using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
@@ -62,6 +63,14 @@ namespace PipeMethodCalls
 
     public sealed class PipeServer<THandling> : IDisposable where THandling : class
     {
+        /// <summary>
+        /// Off Windows, .NET backs a pipe name with one socket that closes with the name's last
+        /// server, so a client arriving between two servers would be reset. An idle server kept
+        /// per name holds the socket open, and such a client waits for the next server, as on
+        /// Windows.
+        /// </summary>
+        private static readonly ConcurrentDictionary<string, NamedPipeServerStream> _socketKeepers = new();
+
         private readonly IPipeSerializer _serializer;
         private readonly Func<THandling> _handlerFactory;
         private readonly NamedPipeServerStream _pipe;
@@ -71,7 +80,12 @@ namespace PipeMethodCalls
         {
             _serializer = serializer;
             _handlerFactory = handlerFactory;
-            _pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            if (!OperatingSystem.IsWindows())
+            {
+                _socketKeepers.GetOrAdd(pipeName, name => new NamedPipeServerStream(name, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous));
+            }
+
+            _pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
         }
 
         /// <summary>
