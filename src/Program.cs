@@ -6,6 +6,8 @@ using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using System.Diagnostics.CodeAnalysis;
 using System.IO.IsolatedStorage;
+using System.Threading;
+using System.Windows.Threading;
 using CalleZo.Interfaces;
 using CalleZo.Services;
 using CalleZo.Views;
@@ -17,6 +19,10 @@ public static class Program
     [STAThread]
     public static void Main()
     {
+        // The view models are built before the application runs and capture this thread's
+        // context to hand device events to the UI thread.
+        SynchronizationContext.SetSynchronizationContext(new DispatcherSynchronizationContext());
+
         IHost host = Host.CreateDefaultBuilder()
             .ConfigureServices(ConfigureServices)
             .ConfigureLogging(logging =>
