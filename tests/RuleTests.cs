@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO.IsolatedStorage;
 using CalleZo.DataTransferObjects;
 using CalleZo.Enums;
@@ -38,6 +39,8 @@ public class RuleTests
     [InlineData("ft", LengthUnit.Foot)]
     public void ButtonPackets_GiveButtonMeasurementAndUnit(string symbol, LengthUnit unit)
     {
+        // In a culture with a decimal comma, the device's point still reads as a decimal point.
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         Assert.True(ButtonMessageParser.TryParseMessage(new[] { "B", "3", "1234.5", symbol }, out ButtonEventData data));
         Assert.Equal(DeviceButton.RightArrowButton, data.Button);
         Assert.Equal(1234.5m, data.Measurement);
