@@ -43,8 +43,6 @@ namespace Windows.Storage.Streams
     public enum UnicodeEncoding
     {
         Utf8,
-        Utf16LE,
-        Utf16BE,
     }
 
     public sealed class DataReader : IDisposable
@@ -58,17 +56,13 @@ namespace Windows.Storage.Streams
 
         public static DataReader FromBuffer(IBuffer buffer) => new(buffer.Bytes);
 
+        /// <summary>
+        /// Reads UTF-8, the only encoding the program sets.
+        /// </summary>
         public string ReadString(uint codeUnitCount)
         {
-            Encoding encoding = UnicodeEncoding switch
-            {
-                UnicodeEncoding.Utf8 => Encoding.UTF8,
-                UnicodeEncoding.Utf16LE => Encoding.Unicode,
-                _ => Encoding.BigEndianUnicode,
-            };
-            int byteCount = (int)codeUnitCount * (UnicodeEncoding == UnicodeEncoding.Utf8 ? 1 : 2);
-            string text = encoding.GetString(_bytes, _position, byteCount);
-            _position += byteCount;
+            string text = Encoding.UTF8.GetString(_bytes, _position, (int)codeUnitCount);
+            _position += (int)codeUnitCount;
             return text;
         }
 
