@@ -53,16 +53,14 @@ public sealed class Rig : IDisposable
         Configuration = new ConfigurationManager();
         Connections = new ConnectionManager(ServiceUuid, NotifyUuid, WriteUuid);
         Watcher = new DeviceWatcher(new List<Guid> { ServiceUuid }, NullLogger<DeviceWatcher>.Instance);
-        TrialCounter = new TrialCounter(new FileAccessor(store));
         Injector = new InputInjector(Configuration);
-        Buttons = new ButtonEventHandlerTrial(TrialCounter, Alerts, Injector, Configuration, Connections);
+        Buttons = new ButtonEventHandlerTrial(new TrialCounter(new FileAccessor(store)), Alerts, Injector, Configuration, Connections);
         ViewModel = new DevicesViewModel(Watcher, Connections, Buttons, Configuration, Notifications, NullLogger<DevicesViewModel>.Instance);
     }
 
     public ConfigurationManager Configuration { get; }
     public ConnectionManager Connections { get; }
     public DeviceWatcher Watcher { get; }
-    public TrialCounter TrialCounter { get; }
     public InputInjector Injector { get; }
     public ButtonEventHandlerTrial Buttons { get; }
     public DevicesViewModel ViewModel { get; }
