@@ -108,11 +108,15 @@ public class JobTests
     {
         using var rig = new Rig();
         Assert.Equal("File", LocExtension.GetLocalizedValue<string>("FileMenu_Header"));
+        bool statusRaised = false;
+        rig.ViewModel.PropertyChanged += (_, e) => statusRaised |= e.PropertyName == nameof(rig.ViewModel.ConnectionStatus);
 
         rig.Configure(c => c.Language = Language.German);
 
         Assert.Equal("de", LocalizeDictionary.Instance.Culture.Name);
         Assert.Equal("Datei", LocExtension.GetLocalizedValue<string>("FileMenu_Header"));
         Assert.Equal("Verbunden mit {0}.", LocExtension.GetLocalizedValue<string>("ConnectedToMessage"));
+        Assert.True(statusRaised);
+        Assert.Equal("Nicht verbunden", rig.ViewModel.ConnectionStatus);
     }
 }

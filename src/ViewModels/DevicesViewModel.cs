@@ -12,6 +12,7 @@ using CalleZo.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.Logging;
+using WPFLocalizeExtension.Engine;
 using WPFLocalizeExtension.Extensions;
 
 namespace CalleZo.ViewModels;
@@ -52,6 +53,7 @@ public class DevicesViewModel : ObservableObject
         connectionManager.ButtonDataReceived += HandleButtonData;
         connectionManager.Connected += OnConnected;
         connectionManager.Disconnected += OnDisconnected;
+        LocalizeDictionary.Instance.PropertyChanged += (_, _) => OnPropertyChanged(nameof(ConnectionStatus));
     }
 
     public ObservableCollection<BleAdvertisement> Devices { get; } = new();
