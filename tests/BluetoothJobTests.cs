@@ -144,10 +144,19 @@ public class BluetoothJobTests
     public async Task FailedConnect_LeavesNoConnectionAndALaterAttemptRuns()
     {
         using var rig = new Rig();
-        await Assert.ThrowsAsync<ConnectException>(() => rig.Connections.TryConnectAsync(rig.Device(0x21, service: Guid.NewGuid()).Address));
-        await Assert.ThrowsAsync<ConnectException>(() => rig.Connections.TryConnectAsync(rig.Device(0x22, notify: Guid.NewGuid()).Address));
-        await Assert.ThrowsAsync<ConnectException>(() => rig.Connections.TryConnectAsync(rig.Device(0x23, write: Guid.NewGuid()).Address));
+        SimulatedDevice[] lacking = { rig.Device(0x21, service: Guid.NewGuid()), rig.Device(0x22, notify: Guid.NewGuid()), rig.Device(0x23, write: Guid.NewGuid()) };
+        foreach (SimulatedDevice device in lacking)
+        {
+            await Assert.ThrowsAsync<ConnectException>(() => rig.Connections.TryConnectAsync(device.Address));
+            Assert.False(device.IsConnected);
+        }
         await Assert.ThrowsAsync<ConnectException>(() => rig.Connections.TryConnectAsync(0x24));
+
+        SimulatedDevice dropping = rig.Device(0x26);
+        Task<bool> connecting = rig.Connections.TryConnectAsync(0x26);
+        await Eventually(() => dropping.Received.Count == 1);
+        dropping.DropConnection();
+        await Assert.ThrowsAsync<ConnectException>(() => connecting);
 
         SimulatedDevice silent = rig.Device(0x25);
         await Assert.ThrowsAsync<TimeoutException>(() => rig.Connections.TryConnectAsync(0x25));

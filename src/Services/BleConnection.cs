@@ -1,6 +1,7 @@
 using CalleZo.DataTransferObjects;
 using CalleZo.Exceptions;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -40,9 +41,11 @@ namespace CalleZo.Services
             device.ConnectionStatusChanged += ConnectionStatusChanged;
             notificationCharacteristic.ValueChanged  += HandleMessage;
 
-            // Throwing here leaves the handlers attached to a device no caller holds.
+            // Throwing here detaches the handlers first; ConnectAsync then releases the device.
             if (device.ConnectionStatus == BluetoothConnectionStatus.Disconnected)
             {
+                device.ConnectionStatusChanged -= ConnectionStatusChanged;
+                notificationCharacteristic.ValueChanged -= HandleMessage;
                 throw new ConnectException("Device is not connected");
             }
 
@@ -86,7 +89,8 @@ namespace CalleZo.Services
 
         /// <summary>
         /// Only one pending request is tracked; a second call replaces the first, whose task then
-        /// never completes. The task also has no timeout and waits until a matching packet arrives.
+        /// never completes. The task also has no timeout and waits until a matching packet arrives or
+        /// the connection is disposed.
         /// </summary>
         public async Task<string[]> SendMessageAndGetResponseAsync(string message, params string[] responseOpCodes)
         {
@@ -181,6 +185,13 @@ namespace CalleZo.Services
             _notificationService.Session.Dispose();
             _notificationService.Dispose();
             _device.Dispose();
+
+            lock (_responseDataLockObject)
+            {
+                // No reply can come any more, so a request still waiting for one fails.
+                _responseData?.TaskCompletionSource.TrySetException(new ConnectException("Device disconnected"));
+                _responseData = null;
+            }
         }
 
         private void InvokeDisconnectedIfNecessary()
@@ -208,45 +219,64 @@ namespace CalleZo.Services
             var device = await BluetoothLEDevice.FromBluetoothAddressAsync(btAddress).WithTimeout(timeoutTask);
 
             BluetoothLEDevice retrievedDevice = device ?? throw new ConnectException("Device could not be retrieved");
+            IReadOnlyList<GattDeviceService>? services = null;
 
-            var servicesResult = await retrievedDevice.GetGattServicesAsync().WithTimeout(timeoutTask);
-            var services = servicesResult.Services;
-
-            if (servicesResult.Status != GattCommunicationStatus.Success)
+            try
             {
-                throw new ConnectException("Could not retrieve GATT services");
+                var servicesResult = await retrievedDevice.GetGattServicesAsync().WithTimeout(timeoutTask);
+                services = servicesResult.Services;
+
+                if (servicesResult.Status != GattCommunicationStatus.Success)
+                {
+                    throw new ConnectException("Could not retrieve GATT services");
+                }
+
+                // SingleOrDefault throws if the device lists the service UUID twice.
+                var service = services.SingleOrDefault(service => service.Uuid == notificationServiceUuid) ?? throw new ConnectException("Device does not advertise the requested service");
+                foreach (var otherService in services.Where(otherService => otherService != service))
+                {
+                    otherService.Dispose();
+                }
+
+                var characteristicsResult = await service.GetCharacteristicsAsync().WithTimeout(timeoutTask);
+                var characteristics = characteristicsResult.Characteristics;
+
+                if (characteristicsResult.Status != GattCommunicationStatus.Success)
+                {
+                    throw new ConnectException("Could not retrieve GATT characteristics");
+                }
+
+                var notifyCharacteristic = characteristics.SingleOrDefault(characteristic => characteristic.Uuid == notifyCharacteristicUuid) ?? throw new ConnectException("Device does not advertise the requested notify characteristic");
+
+                // Notifications must be enabled via the CCCD before the device pushes button and reply
+                // packets; this write has no timeout.
+                var writeResult = await notifyCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.Notify);
+                var status = writeResult;
+
+                if (status != GattCommunicationStatus.Success)
+                {
+                    throw new ConnectException("Notify descriptor could not be written");
+                }
+
+                var writeCharacteristic = characteristics.SingleOrDefault(characteristic => characteristic.Uuid.Equals(writeCharacteristicUuid)) ?? throw new ConnectException("Device does not advertise the requested write characteristic");
+
+                // connectedCallback runs before the constructor, which can still throw if the device
+                // has just disconnected.
+                connectedCallback(retrievedDevice);
+
+                return new BleConnection(retrievedDevice, service, notifyCharacteristic, writeCharacteristic, buttonPressedCallback, disconnectecCallback);
             }
-
-            // SingleOrDefault throws if the device lists the service UUID twice.
-            var service = services.SingleOrDefault(service => service.Uuid == notificationServiceUuid) ?? throw new ConnectException("Device does not advertise the requested service");
-
-            var characteristicsResult = await service.GetCharacteristicsAsync().WithTimeout(timeoutTask);
-            var characteristics = characteristicsResult.Characteristics;
-
-            if (characteristicsResult.Status != GattCommunicationStatus.Success)
+            catch
             {
-                throw new ConnectException("Could not retrieve GATT characteristics");
+                // A failed connect releases the services and the device, so no handle keeps the
+                // link open.
+                foreach (var openService in services ?? Array.Empty<GattDeviceService>())
+                {
+                    openService.Dispose();
+                }
+                retrievedDevice.Dispose();
+                throw;
             }
-
-            var notifyCharacteristic = characteristics.SingleOrDefault(characteristic => characteristic.Uuid == notifyCharacteristicUuid) ?? throw new ConnectException("Device does not advertise the requested notify characteristic");
-
-            // Notifications must be enabled via the CCCD before the device pushes button and reply
-            // packets; this write has no timeout.
-            var writeResult = await notifyCharacteristic.WriteClientCharacteristicConfigurationDescriptorAsync(GattClientCharacteristicConfigurationDescriptorValue.Notify);
-            var status = writeResult;
-
-            if (status != GattCommunicationStatus.Success)
-            {
-                throw new ConnectException("Notify descriptor could not be written");
-            }
-
-            var writeCharacteristic = characteristics.SingleOrDefault(characteristic => characteristic.Uuid.Equals(writeCharacteristicUuid)) ?? throw new ConnectException("Device does not advertise the requested write characteristic");
-
-            // connectedCallback runs before the constructor, which can still throw if the device
-            // has just disconnected.
-            connectedCallback(retrievedDevice);
-
-            return new BleConnection(retrievedDevice, service, notifyCharacteristic, writeCharacteristic, buttonPressedCallback, disconnectecCallback);
         }
     }
 }

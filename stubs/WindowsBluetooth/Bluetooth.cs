@@ -120,11 +120,13 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
     public sealed class GattDeviceService : IDisposable
     {
         private readonly BluetoothLEDevice _device;
+        private bool _disposed;
 
         internal GattDeviceService(BluetoothLEDevice device)
         {
             _device = device;
             Session = new GattSession(device.Simulated);
+            device.Simulated.OpenService();
         }
 
         public Guid Uuid => _device.Simulated.ServiceUuid;
@@ -141,6 +143,11 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
 
         public void Dispose()
         {
+            if (!_disposed)
+            {
+                _disposed = true;
+                _device.Simulated.CloseService();
+            }
         }
     }
 

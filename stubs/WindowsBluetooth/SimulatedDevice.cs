@@ -1,7 +1,7 @@
 // A simulated measuring device for the Bluetooth stand-in, made by a test: it advertises one
 // service, offers it with a notify and a write characteristic, records what the program writes,
 // answers only what the test told it to, pushes the notifications the test gives it, and can drop
-// its link.
+// its link. As on Windows, the link also closes once no device handle or service is open.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -22,6 +22,7 @@ namespace BluetoothStandIn
         private readonly object _lock = new();
         private readonly List<BluetoothLEDevice> _handles = new();
         private readonly List<string> _received = new();
+        private int _openServices;
         private readonly Dictionary<string, string> _answers = new();
 
         /// <summary>
@@ -149,6 +150,40 @@ namespace BluetoothStandIn
             lock (_lock)
             {
                 _handles.Remove(handle);
+            }
+
+            DisconnectIfUnheld();
+        }
+
+        internal void OpenService()
+        {
+            lock (_lock)
+            {
+                _openServices++;
+            }
+        }
+
+        internal void CloseService()
+        {
+            lock (_lock)
+            {
+                _openServices--;
+            }
+
+            DisconnectIfUnheld();
+        }
+
+        private void DisconnectIfUnheld()
+        {
+            bool unheld;
+            lock (_lock)
+            {
+                unheld = _handles.Count == 0 && _openServices == 0;
+            }
+
+            if (unheld)
+            {
+                Disconnect();
             }
         }
 
