@@ -106,9 +106,11 @@ public class ConnectionManager : IDisposable
 
     public async Task ChangeUnitAsync(DeviceLengthUnit unit)
     {
+        BleConnection? connection;
         lock (_connectionLockObject)
         {
-            if (_currentConnection is null)
+            connection = _currentConnection;
+            if (connection is null)
             {
                 throw new InvalidOperationException("Device is not connected");
             }
@@ -117,9 +119,9 @@ public class ConnectionManager : IDisposable
         // Uses the spec version read during the handshake, since the command depends on it.
         string command = CommandHelper.GetChangeUnitCommand(_specVersion, unit);
 
-        // This read happens outside the lock, so a disconnect after the check above can still
-        // clear the field.
-        await _currentConnection.SendMessageAsync(command);
+        // The connection read under the lock is used, so a disconnect after the check above ends
+        // in that connection's own error instead of a null reference.
+        await connection.SendMessageAsync(command);
     }
 
     public void Dispose()
